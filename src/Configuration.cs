@@ -1,7 +1,5 @@
 using BepInEx.Configuration;
 using LethalConfig;
-using LethalConfig.ConfigItems;
-using LethalConfig.ConfigItems.Options;
 
 namespace RenlaLin
 {
