@@ -118,7 +118,7 @@ namespace BepInEx.Configuration
         private readonly List<ConfigEntryBase> entries = new List<ConfigEntryBase>();
 
         /// <summary>
-        /// The values in the file, read once before the first entry is bound and written back.
+        /// The values in the file as last read, which Bind and Reload give to the entries.
         /// </summary>
         private Dictionary<string, string> saved;
 
