@@ -299,7 +299,7 @@ namespace RenlaLin
                     {
                         aspect =
                             (float)rect.width /
-                            (float)rect.height;
+                            rect.height;
                     }
 
                     // Keep the visible icon compact, but preserve its native aspect ratio.
