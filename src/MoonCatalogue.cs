@@ -163,8 +163,7 @@ namespace RenlaLin
             string price =
                 GetPriceText(entry);
 
-            int weatherVisualUnits =
-                0;
+            int weatherVisualUnits;
 
             string weather =
                 FormatWeatherForRow(
